@@ -69,6 +69,10 @@ namespace CALVABEX.LunaDriversInstaller
             {
                 errorMsg = errorMsg + "\nluna cdc driver installation failed: " + lastError1;
             }
+            if (errorMsg != "")
+            {
+                MessageBox.Show(errorMsg, "Luna drivers", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
 
             Int32 MajorVersion = Environment.OSVersion.Version.Major;
             // Major version 5 also matches Windows 2000 and Server 2003, not just XP.

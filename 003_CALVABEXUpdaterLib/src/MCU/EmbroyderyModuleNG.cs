@@ -54,7 +54,7 @@ namespace CALVABEX.UpdaterLib.MCU
             commands.Add(new SimpleCommand(0x40, 2000, 0x06, 0xc0, this.communicationPort, "entering programming mode"));
             commands.Add(new SimpleCommand(0x43, 0x06, 0xc3, this.communicationPort, "enering user mat programming"));
 
-            byte[] firmware = new byte[1];
+            byte[] firmware = this.firmwareData;
 
             for (int i = 0; i < firmware.Length-1; i += 128)
             {
