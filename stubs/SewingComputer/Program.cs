@@ -13,7 +13,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Microsoft.Win32;
-using Microsoft.Win32.SafeHandles;
 
 namespace SewingComputer
 {
@@ -45,6 +44,8 @@ namespace SewingComputer
         [DllImport("libc")] static extern int unlockpt(int fd);
         [DllImport("libc")] static extern IntPtr ptsname(int fd);
         [DllImport("libc")] static extern int open(string path, int flags);
+        [DllImport("libc")] static extern int read(int fd, byte[] buffer, int count);
+        [DllImport("libc")] static extern int write(int fd, byte[] buffer, int count);
 
         /// <summary>
         /// Opens a pseudo-terminal in raw mode, registers its path and serves its master side.
@@ -59,8 +60,8 @@ namespace SewingComputer
             // holding the slave side open keeps the master readable while the port is closed
             open(path, O_RDWR | O_NOCTTY);
             Process.Start(new ProcessStartInfo("stty", "-F " + path + " raw -echo") { UseShellExecute = false }).WaitForExit();
-            Stream stream = new FileStream(new SafeFileHandle(new IntPtr(master), true), FileAccess.ReadWrite, 1);
-            start(() => machine.serve(stream));
+            byte[] one = new byte[1];
+            start(() => machine.serve(() => read(master, one, 1) == 1 ? one[0] : -1, answer => write(master, answer, answer.Length)));
             RegistryKey key = Registry.LocalMachine.CreateSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM");
             key.SetValue(valueName, path);
             key.Flush();
@@ -85,7 +86,8 @@ namespace SewingComputer
                 {
                     TcpClient client = listener.AcceptTcpClient();
                     client.NoDelay = true;
-                    start(() => machine.serve(client.GetStream()));
+                    NetworkStream stream = client.GetStream();
+                    start(() => machine.serve(stream.ReadByte, answer => stream.Write(answer, 0, answer.Length)));
                 }
             });
             string bus = Environment.GetEnvironmentVariable("USB_STANDIN_BUS") ?? Path.Combine(Path.GetTempPath(), "usb-standin-bus");
@@ -110,23 +112,20 @@ namespace SewingComputer
     /// </summary>
     abstract class Machine
     {
-        public void serve(Stream stream)
+        public void serve(Func<int> next, Action<byte[]> write)
         {
             try
             {
                 while (true)
                 {
                     byte[] answer;
-                    int first = stream.ReadByte();
+                    int first = next();
                     if (first < 0)
                         return;
                     lock (this)
-                        answer = this.answer((byte)first, stream);
+                        answer = this.answer((byte)first, next);
                     if (answer.Length > 0)
-                    {
-                        stream.Write(answer, 0, answer.Length);
-                        stream.Flush();
-                    }
+                        write(answer);
                 }
             }
             catch (IOException)
@@ -135,14 +134,14 @@ namespace SewingComputer
             }
         }
 
-        protected abstract byte[] answer(byte first, Stream stream);
+        protected abstract byte[] answer(byte first, Func<int> next);
 
-        protected static byte[] read(Stream stream, int count)
+        protected static byte[] read(Func<int> next, int count)
         {
             byte[] data = new byte[count];
             for (int i = 0; i < count; i++)
             {
-                int value = stream.ReadByte();
+                int value = next();
                 if (value < 0)
                     throw new EndOfStreamException();
                 data[i] = (byte)value;
@@ -173,7 +172,7 @@ namespace SewingComputer
             return "boot loader " + this.deviceCode;
         }
 
-        protected override byte[] answer(byte first, Stream stream)
+        protected override byte[] answer(byte first, Func<int> next)
         {
             this.zerosInARow = first == 0x00 ? this.zerosInARow + 1 : 0;
             switch (first)
@@ -188,8 +187,8 @@ namespace SewingComputer
                 case 0x10:
                 case 0x11:
                 case 0x3F:
-                    byte length = read(stream, 1)[0];
-                    byte[] frame = new byte[] { first, length }.Concat(read(stream, length + 1)).ToArray();
+                    byte length = read(next, 1)[0];
+                    byte[] frame = new byte[] { first, length }.Concat(read(next, length + 1)).ToArray();
                     if (frame.Sum(b => b) % 256 != 0)
                         return new byte[] { (byte)(first | 0x80), 0x11 };
                     if (first == 0x10 && Encoding.ASCII.GetString(frame, 2, length) != this.deviceCode)
@@ -202,7 +201,7 @@ namespace SewingComputer
                 case 0x4D:
                     return new byte[] { 0x06 };
                 case 0x50:
-                    return program(stream);
+                    return program(next);
                 case 0x4B:
                     uint sum = (uint)this.rom.Sum(b => (long)b);
                     byte[] reply = { 0x5B, 0x04, (byte)(sum >> 24), (byte)(sum >> 16), (byte)(sum >> 8), (byte)sum, 0 };
@@ -213,13 +212,13 @@ namespace SewingComputer
             }
         }
 
-        private byte[] program(Stream stream)
+        private byte[] program(Func<int> next)
         {
-            byte[] address = read(stream, 4);
+            byte[] address = read(next, 4);
             uint start = (uint)(address[0] << 24 | address[1] << 16 | address[2] << 8 | address[3]);
             bool end = start == 0xFFFFFFFF;
-            byte[] data = read(stream, end ? 0 : this.blockSize);
-            byte sum = read(stream, 1)[0];
+            byte[] data = read(next, end ? 0 : this.blockSize);
+            byte sum = read(next, 1)[0];
             if ((0x50 + address.Sum(b => b) + data.Sum(b => b) + sum) % 256 != 0)
                 return new byte[] { 0xD0, 0x11 };
             if (end)
@@ -255,13 +254,13 @@ namespace SewingComputer
             return "sewing computer " + this.versions[0];
         }
 
-        protected override byte[] answer(byte first, Stream stream)
+        protected override byte[] answer(byte first, Func<int> next)
         {
             switch (first)
             {
                 case 0x29:
-                    byte[] rest = read(stream, 1);
-                    rest = rest.Concat(read(stream, rest[0] == 0x30 ? 5 : rest[0] == 0x33 ? 4 : 0)).ToArray();
+                    byte[] rest = read(next, 1);
+                    rest = rest.Concat(read(next, rest[0] == 0x30 ? 5 : rest[0] == 0x33 ? 4 : 0)).ToArray();
                     if (rest.SequenceEqual(version))
                         return new byte[] { 0x2A }.Concat(Encoding.ASCII.GetBytes(this.versions[0])).ToArray();
                     if (!rest.SequenceEqual(connect))

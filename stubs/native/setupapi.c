@@ -88,7 +88,9 @@ int SetupCopyOEMInf(const char *source, const char *media_location, unsigned med
         errno = ERROR_FILE_NOT_FOUND;
         return 0;
     }
-    snprintf(store, sizeof store, "%s/INF", windir ? windir : "/tmp");
+    snprintf(store, sizeof store, "%s", windir ? windir : "/tmp");
+    mkdir(store, 0755);
+    strcat(store, "/INF");
     mkdir(store, 0755);
     /* the first free oemN.inf, or the one that already holds the same INF */
     for (n = 0;; n++)
