@@ -58,12 +58,21 @@ namespace CALVABEX.Tests
             AutoResetEvent raised = new AutoResetEvent(false);
             // the handlers stay: the notifier raises its events on every later change of the bus
             notifyer.CALVABEXDeviceConnected += port => { one = port; raised.Set(); };
-            notifyer.SeveralCALVABEXDevicesConnected += ports => { several = ports; raised.Set(); };
             using (new StandIn(@"bsr 05.10 1.02 3.04 5.06 serial '\Device\USBSER000'"))
             {
                 notifyer.forceCheck();
                 Assert.True(raised.WaitOne(0));
                 Assert.Equal("5SeriesBSR", one.DeviceName);
+                // a serial port registered after the first check, while the several-devices event has no subscriber
+                using (new StandIn(@"boot 1i51 128 1024 serial '\Device\VCP0'"))
+                {
+                    notifyer.forceCheck();
+                    Assert.False(raised.WaitOne(0));
+                    notifyer.SeveralCALVABEXDevicesConnected += ports => { several = ports; raised.Set(); };
+                    notifyer.forceCheck();
+                    Assert.True(raised.WaitOne(0));
+                    Assert.Equal(new[] { "Aurora", "5SeriesBSR" }, several.Select(port => port.DeviceName));
+                }
                 using (new StandIn("boot 4C01 1024 4096 usb 045B 0025"))
                 {
                     Assert.True(raised.WaitOne(5000));

@@ -40,6 +40,16 @@ namespace CALVABEX.Tests
         }
 
         [Fact]
+        public void faultyMotorolaFilesAreRefused()
+        {
+            string corrupted = writeMotFile();
+            File.WriteAllText(corrupted, File.ReadAllText(corrupted).Replace("0A0B0C0D0E0F74", "0A0B0C0D0E1F74"));
+            Assert.Throws<IOException>(() => FirmwareFactory.getFirmwareData(corrupted, 1024));
+            // the S2 record at 0x100 lies beyond a ROM of 0x100 bytes
+            Assert.Throws<IOException>(() => FirmwareFactory.getFirmwareData(writeMotFile(), 0x100));
+        }
+
+        [Fact]
         public void binaryFileRoundTripOnlyForFirmware()
         {
             Firmware firmware = new Firmware();

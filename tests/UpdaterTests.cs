@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using CALVABEX.UpdaterLib;
 using CALVABEX.UpdaterLib.Communication;
@@ -40,6 +43,40 @@ namespace CALVABEX.Tests
             byte[] image = FirmwareFactory.getFirmwareData(FirmwareTests.writeMotFile(), 4096);
             using (StandIn machine = new StandIn("boot 4C01 1024 4096 usb 045B 0025"))
                 assertProgrammed(RecordingGui.run("LunaBasic", image, CommunicationPort.getUsbPort(0x045B, 0x0025, "5Series"), true), machine, image);
+            // a firmware that ends inside its last block: the rest of that block is programmed with zeros
+            byte[] shorter = image.Take(1500).ToArray();
+            using (StandIn machine = new StandIn("boot 4C01 1024 2048 usb 045B 0025"))
+                assertProgrammed(RecordingGui.run("LunaBasic", shorter, CommunicationPort.getUsbPort(0x045B, 0x0025, "5Series"), true), machine, shorter.Concat(new byte[548]).ToArray());
+        }
+
+        [Fact]
+        public void usbAnswerIsReadAcrossPackets()
+        {
+            // a device on the USB bus stand-in, answered from here, that is not in UsbDevices.xml
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string file = Path.Combine(Environment.GetEnvironmentVariable("USB_STANDIN_BUS"), "045B_0026");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, listener.LocalEndpoint.ToString());
+            CommunicationPort port = CommunicationPort.getUsbPort(0x045B, 0x0026, "5Series");
+            try
+            {
+                port.open();
+                using (Socket device = listener.AcceptSocket())
+                {
+                    port.write(new byte[] { 0x4B });
+                    device.Send(new byte[] { 0x5B, 0x04 });
+                    Assert.Equal(new byte[] { 0x5B, 0x04 }, new[] { port.readOneByte(), port.readOneByte() });
+                    device.Send(new byte[] { 0x12, 0x34 });
+                    Assert.Equal(new byte[] { 0x12, 0x34 }, new[] { port.readOneByte(), port.readOneByte() });
+                }
+            }
+            finally
+            {
+                port.close();
+                File.Delete(file);
+                listener.Stop();
+            }
         }
 
         [Fact]

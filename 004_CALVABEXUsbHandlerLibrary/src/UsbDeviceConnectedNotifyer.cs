@@ -94,7 +94,9 @@ namespace CALVABEX.UsbHandlerLibrary
                 string[] valueNames = readEntry.GetValueNames();
                 // Each value name is a device path and its value is the COM port name; every
                 // virtual COM port of this kind is reported as "Aurora".
-                return (from item in valueNames where item.StartsWith(@"\Device\VCP") select CommunicationPort.getSerialComPort((string)readEntry.GetValue(item), "Aurora")).ToArray();
+                CommunicationPort[] ports = (from item in valueNames where item.StartsWith(@"\Device\VCP") select CommunicationPort.getSerialComPort((string)readEntry.GetValue(item), "Aurora")).ToArray();
+                readEntry.Close();
+                return ports;
             }
             return new CommunicationPort[] { };
         }
@@ -108,7 +110,9 @@ namespace CALVABEX.UsbHandlerLibrary
                 string[] valueNames = readEntry.GetValueNames();
                 // Every USBSER serial port is reported as "5SeriesBSR", whatever device actually
                 // created it.
-                return (from item in valueNames where item.StartsWith(@"\Device\USBSER") select CommunicationPort.getSerialComPort((string)readEntry.GetValue(item), "5SeriesBSR")).ToArray();
+                CommunicationPort[] ports = (from item in valueNames where item.StartsWith(@"\Device\USBSER") select CommunicationPort.getSerialComPort((string)readEntry.GetValue(item), "5SeriesBSR")).ToArray();
+                readEntry.Close();
+                return ports;
             }
             return new CommunicationPort[] { };
         }
@@ -136,13 +140,14 @@ namespace CALVABEX.UsbHandlerLibrary
             // event, one port the single event, none raises nothing.
             if (devices.Length > 1)
             {
-                // The events are invoked directly, so a subscriber must be attached before any
-                // check runs or this throws.
-                SeveralCALVABEXDevicesConnected(devices);
+                // An event without a subscriber is not raised.
+                if (SeveralCALVABEXDevicesConnected != null)
+                    SeveralCALVABEXDevicesConnected(devices);
             }
             else if (devices.Length == 1)
             {
-                CALVABEXDeviceConnected(devices[0]);
+                if (CALVABEXDeviceConnected != null)
+                    CALVABEXDeviceConnected(devices[0]);
             }
         }
 

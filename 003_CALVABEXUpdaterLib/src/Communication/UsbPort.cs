@@ -10,6 +10,7 @@ namespace CALVABEX.UpdaterLib.Communication
         UsbDevice usbDevice;
         byte[] readBuffer;
         int nextRecByte;
+        int receivedBytes;
 
         /// <summary>
         /// Sets the usb port which will be used to communicate with device
@@ -50,6 +51,7 @@ namespace CALVABEX.UpdaterLib.Communication
                 throw new Exception("USB Errorcode: " + ec.ToString()); //other error occured
             if (result == 0)
                 throw new Exception("No bytes received"); // number of bytes read is equal to zero
+            receivedBytes = result;
         }
 
         /// <summary>
@@ -59,8 +61,11 @@ namespace CALVABEX.UpdaterLib.Communication
         /// <returns>byte that was read</returns>
         public override byte readOneByte()
         {
-            if(nextRecByte == 0)
+            if(nextRecByte == 0 || nextRecByte == receivedBytes)
+            {
                 readAllBytes();
+                nextRecByte = 0;
+            }
 
             byte returnValue = readBuffer[nextRecByte];
             nextRecByte++;

@@ -85,9 +85,15 @@ namespace CALVABEX.UpdaterLib.FirmwareHandling
         public static void serializeInstance(string path, Firmware firmware)
         {
             Stream stream = File.Create(path);
-            BinaryFormatter formatter = new BinaryFormatter();
-            formatter.Serialize(stream, firmware);
-            stream.Close();
+            try
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, firmware);
+            }
+            finally
+            {
+                stream.Close();
+            }
         }
 
         /// <summary>

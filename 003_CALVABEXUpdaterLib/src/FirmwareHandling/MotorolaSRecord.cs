@@ -32,9 +32,11 @@ namespace CALVABEX.UpdaterLib.FirmwareHandling
             {
                 throw new IOException("file " + pathToFile + " does not exist");
             }
-            // The result is not checked. If parsing stops early, Data may be partly filled and Sum
-            // stays 0.
-            ExtractToByteArray();
+            // A file that cannot be parsed to its end is refused rather than handed on partly filled.
+            if (!ExtractToByteArray())
+            {
+                throw new IOException("file " + pathToFile + " is not a valid S-record file");
+            }
         }
 
         private bool ExtractToByteArray()
@@ -53,6 +55,13 @@ namespace CALVABEX.UpdaterLib.FirmwareHandling
                         int record_length = Convert.ToInt32(line.Substring(2, 2), 16);
                         int address;
                         int checksum = Convert.ToInt32(line.Substring(line.Length - 2,2),16);
+                        // The checksum is the ones' complement of the low byte of the sum of the
+                        // count, address and data bytes.
+                        int recordSum = 0;
+                        for (int i = 2; i < line.Length - 2; i += 2)
+                            recordSum += Convert.ToInt32(line.Substring(i, 2), 16);
+                        if ((~recordSum & 0xff) != checksum)
+                            return false;
 
 
                         switch (s_type)
@@ -101,8 +110,9 @@ namespace CALVABEX.UpdaterLib.FirmwareHandling
                                     }
                                     break;
                                 }
-                            // The S5 record count is ignored.
+                            // The S5 and S6 record counts are ignored.
                             case "S5":
+                            case "S6":
                                 {
                                     break;
                                 }
@@ -141,7 +151,7 @@ namespace CALVABEX.UpdaterLib.FirmwareHandling
             catch( Exception e)
             {
                 // Any exception is printed and reported as false, for example bad hex, a short
-                // line, or an address beyond sizeOfRom.
+                // line, or an address beyond sizeOfRom; the constructor then refuses the file.
                 System.Console.WriteLine(e.Message);
                 return false;
             }

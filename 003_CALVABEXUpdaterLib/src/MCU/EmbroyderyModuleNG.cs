@@ -59,7 +59,7 @@ namespace CALVABEX.UpdaterLib.MCU
             for (int i = 0; i < firmware.Length-1; i += 128)
             {
                 byte[] block = new byte[128];
-                for (int j = i; j < i + 128; j++)
+                for (int j = i; j < i + 128 && j < firmware.Length; j++)
                     block[j - i] = firmware[j];
                 commands.Add(new ProgrammerCommand(0x50, i, block, 0x06, 0xd0, this.communicationPort, "programming mcu"));
             }

@@ -50,12 +50,11 @@ namespace CALVABEX.UpdaterLib.MCU
             commands.Add(new SimpleCommand(0x43, 0x06, 0xc3, this.communicationPort, "enering user mat programming"));
 
             // Blocks are 1024 bytes and the block address equals its offset, so 2048 bytes give
-            // blocks at 0 and 1024. The firmware length must be a multiple of 1024 or the inner
-            // copy reads past the end.
+            // blocks at 0 and 1024. A last block that the firmware does not fill is padded with zeros.
             for (int i = 0; i < this.firmwareData.Length - 1; i += 1024)
             {
                 byte[] block = new byte[1024];
-                for (int j = i; j < i + 1024; j++)
+                for (int j = i; j < i + 1024 && j < this.firmwareData.Length; j++)
                     block[j - i] = this.firmwareData[j];
                 commands.Add(new ProgrammerCommand(0x50, i, block, 0x06, 0xd0, this.communicationPort, "programming mcu"));
             }
