@@ -63,7 +63,7 @@ namespace CALVABEX.Tests
                 notifyer.forceCheck();
                 Assert.True(raised.WaitOne(0));
                 Assert.Equal("5SeriesBSR", one.DeviceName);
-                // a serial port registered after the first check, while the several-devices event has no subscriber
+                // a second machine while the several-devices event has no subscriber
                 using (new StandIn(@"boot 1i51 128 1024 serial '\Device\VCP0'"))
                 {
                     notifyer.forceCheck();
