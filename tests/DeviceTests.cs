@@ -13,7 +13,7 @@ using Xunit;
 namespace CALVABEX.Tests
 {
     /// <summary>
-    /// J1, J2: driver installation; J6, J7: supported and connected devices.
+    /// Driver installation, supported and connected devices.
     /// </summary>
     public class DeviceTests
     {

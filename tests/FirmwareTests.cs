@@ -9,7 +9,7 @@ using Xunit;
 namespace CALVABEX.Tests
 {
     /// <summary>
-    /// J5: firmware files.
+    /// Firmware files.
     /// </summary>
     public class FirmwareTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace CALVABEX.Tests
 {
     /// <summary>
-    /// J3 and J4: updates and information against the SewingComputer stand-in.
+    /// Updates and information against the SewingComputer stand-in.
     /// </summary>
     public class UpdaterTests
     {
