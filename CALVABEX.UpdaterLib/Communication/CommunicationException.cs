@@ -7,17 +7,17 @@ namespace CALVABEX.UpdaterLib.Communication
     /// </summary>
     class CommunicationException : Exception
     {
-        private CommunicationPort mode;
+        private CommunicationPort port;
 
-        public CommunicationException(string message, CommunicationPort mode)
+        public CommunicationException(string message, CommunicationPort port)
             : base(message)
         {
-            this.mode = mode;
+            this.port = port;
         }
 
-        public CommunicationPort Mode
+        public CommunicationPort Port
         {
-            get { return this.mode; }
+            get { return this.port; }
         }
     }
 }
