@@ -62,12 +62,12 @@ namespace CALVABEX.UpdaterLib.Commands
                         return data;
                     else
                     {
-                        string hack = "";
+                        string answer = "";
                         for (int i = 0; i < data.Length; i++)
-                            hack += String.Format("{0:X2}", data[i]) + " ";
-                        hack += "Checksum: "+String.Format("{0:X2}", checksum)+" ";
-                        hack += "Calculated Checksum: " + String.Format("{0:X2}", calculatedChecksum)+" ";
-                        throw new CommandException("Checksum of InquiryCommand response is incorrect. answer was "+hack, this.sendData[0], this.sendData, this.Description);
+                            answer += String.Format("{0:X2}", data[i]) + " ";
+                        answer += "Checksum: "+String.Format("{0:X2}", checksum)+" ";
+                        answer += "Calculated Checksum: " + String.Format("{0:X2}", calculatedChecksum)+" ";
+                        throw new CommandException("Checksum of InquiryCommand response is incorrect. answer was "+answer, this.sendData[0], this.sendData, this.Description);
                     }
                 }
                 return data;
