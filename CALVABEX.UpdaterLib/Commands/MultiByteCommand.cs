@@ -23,7 +23,7 @@ namespace CALVABEX.UpdaterLib.Commands
             byte returnByte;
             returnByte = receiveOneByte();
 
-            if (returnByte != expectedResponse && expectedResponse != (byte)0xFF)
+            if (returnByte != expectedResponse && expectedResponse != 0xFF)
             {
                 throw new CommandUnexpectedResponseException(sendData[0], sendData, returnByte, Description);
             }

@@ -39,7 +39,7 @@ namespace CALVABEX.UpdaterLib.MCU
 
             commands.Add(new SimpleCommand(0x55, 0xe6, 0xff, this.communicationPort, "entering boot mode"));
             // This device code differs from the one used for the embroidery module.
-            commands.Add(new DynamicCommand(0x10, new byte[] { 0x34, 0x43, 0x30, 0x31 }, 0x06, 0x090, this.communicationPort, "selecting device"));
+            commands.Add(new DynamicCommand(0x10, new byte[] { 0x34, 0x43, 0x30, 0x31 }, 0x06, 0x90, this.communicationPort, "selecting device"));
             commands.Add(new DynamicCommand(0x11, new byte[1], 0x06, 0x91, this.communicationPort, "selecting clockmode"));
             commands.Add(new DynamicCommand(0x3f, new byte[] { 0x00, 0x00, 0x04, 0xb0, 0x02, 0x04, 0x02 }, 0x06, 0xbf, this.communicationPort, "selecting new bitrate"));
             commands.Add(new SimpleCommand(0x06, 0x06, 0xff, this.communicationPort, "testing new bitrate"));
