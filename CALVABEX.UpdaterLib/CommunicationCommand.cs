@@ -11,7 +11,7 @@ namespace CALVABEX.UpdaterLib
     /// </summary>
     public abstract class CommunicationCommand : Command
     {
-        private const int delay = 5; // delay: time for the device to respond
+        protected const int delay = 5; // delay: time for the device to respond
 
         //byte array command that is sent to the device
         protected byte[] sendData;

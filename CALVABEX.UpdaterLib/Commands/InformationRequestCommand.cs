@@ -30,7 +30,7 @@ namespace CALVABEX.UpdaterLib.Commands
         {
             base.execute();
 
-            System.Threading.Thread.Sleep(5);
+            System.Threading.Thread.Sleep(delay);
             byte[] information = new byte[responseLength];
             for (int i = 0; i < responseLength; i++)
             {

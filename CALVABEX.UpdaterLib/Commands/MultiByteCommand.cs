@@ -28,7 +28,7 @@ namespace CALVABEX.UpdaterLib.Commands
                 throw new CommandUnexpectedResponseException(sendData[0], sendData, returnByte, Description);
             }
             // Sleep is needed for programmer commands
-            System.Threading.Thread.Sleep(5);
+            System.Threading.Thread.Sleep(delay);
 
             //NAK or ACK is followed by another byte, so wait for it
             if (returnByte == 0x15 || returnByte == 0x06)
