@@ -28,23 +28,23 @@ namespace CALVABEX.LunaDriversInstaller
 
             String path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-            String bootmode_inf_path, inf_file;
+            String inf_path, inf_folder;
             String distination = "";
             bool success;
             Boolean result;
             string errorMsg = "";
             uint err = 0;
 
-            bootmode_inf_path = @path + @"\drivers\5Series_Boot_Mode\CALVABEX_5_Series.inf";
-            inf_file = @path + @"\drivers\5Series_Boot_Mode\";
+            inf_path = path + @"\drivers\5Series_Boot_Mode\CALVABEX_5_Series.inf";
+            inf_folder = path + @"\drivers\5Series_Boot_Mode\";
 
-            if (!System.IO.File.Exists(@bootmode_inf_path))
+            if (!System.IO.File.Exists(inf_path))
             {
-                errorMsg = errorMsg + "luna boot driver is not at: \n" + bootmode_inf_path;
+                errorMsg = errorMsg + "luna boot driver is not at: \n" + inf_path;
             }
             // The setup runs even if the file check failed; that failure only adds text to
             // errorMsg. The same string is passed for both destination name arguments.
-            success = (CALVABEX.Driver.Utils.SetupCopyOEMInf(bootmode_inf_path, inf_file, 1, 0, ref distination, 0, ref err, ref distination));
+            success = CALVABEX.Driver.Utils.SetupCopyOEMInf(inf_path, inf_folder, 1, 0, ref distination, 0, ref err, ref distination);
             // Read the Win32 error right after the call, before any other interop call can
             // overwrite it; the value is kept even when the call succeeds.
             Int32 lastError = Marshal.GetLastWin32Error();
@@ -53,16 +53,16 @@ namespace CALVABEX.LunaDriversInstaller
                 errorMsg = errorMsg + "\nluna bootmode driver installation failed: " + lastError;
             }
 
-            bootmode_inf_path = @path + @"\drivers\5Series_CDC\CDC_CALVABEX_B5xx.inf";
-            inf_file = @path + @"\drivers\5Series_CDC\";
+            inf_path = path + @"\drivers\5Series_CDC\CDC_CALVABEX_B5xx.inf";
+            inf_folder = path + @"\drivers\5Series_CDC\";
 
-            if (!System.IO.File.Exists(@bootmode_inf_path))
+            if (!System.IO.File.Exists(inf_path))
             {
-                errorMsg = errorMsg + "\nluna userdriver is not at: \n" + bootmode_inf_path;
+                errorMsg = errorMsg + "\nluna userdriver is not at: \n" + inf_path;
             }
             // The copy error for the serial-port driver is tracked apart from the boot-mode one,
             // so one driver failing does not stop the other.
-            result = (CALVABEX.Driver.Utils.SetupCopyOEMInf(bootmode_inf_path, inf_file, 1, 0, ref distination, 0, ref err, ref distination));
+            result = CALVABEX.Driver.Utils.SetupCopyOEMInf(inf_path, inf_folder, 1, 0, ref distination, 0, ref err, ref distination);
 
             Int32 lastError1 = Marshal.GetLastWin32Error();
             if (!result)
@@ -74,9 +74,8 @@ namespace CALVABEX.LunaDriversInstaller
                 MessageBox.Show(errorMsg, "Luna drivers", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
 
-            Int32 MajorVersion = Environment.OSVersion.Version.Major;
             // Major version 5 also matches Windows 2000 and Server 2003, not just XP.
-            if (MajorVersion == 5)//this is winxp
+            if (Environment.OSVersion.Version.Major == 5)//this is winxp
             {
                 DriverTipXp driverTipXp = new DriverTipXp();
                 // The dialog is modal, so Install does not return until the user closes it.
